@@ -4,9 +4,7 @@ using Nop.Core;
 using Nop.Core.Infrastructure;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
-using Nop.Services.Helpers;
 using Nop.Services.Plugins;
-using Nop.Web.Framework.Menu;
 using System.Threading.Tasks;
 
 namespace MelveVo.Plugin.Misc.LLMsTXTGenerator

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using MelveVo.Plugin.Misc.LLMsTXTGenerator.Adapters;
 using MelveVo.Plugin.Misc.LLMsTXTGenerator.Domain;
 using MelveVo.Plugin.Misc.LLMsTXTGenerator.Logger;
 using Nop.Core;
@@ -14,7 +13,6 @@ using Nop.Services.Catalog;
 using Nop.Services.Configuration;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
-using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Seo;
 using Nop.Services.Stores;
@@ -163,7 +161,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     {
         var result = new List<LLMsFileInfo>();
 
-        var baseDir = fileProvider.GetAbsolutePath(FileDefaults.llmsTxtFileDirectory);
+        var baseDir = fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory);
 
         if (!fileProvider.DirectoryExists(baseDir))
         {
@@ -208,7 +206,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
 
     public virtual void DeleteAllFiles()
     {
-        var baseDir = fileProvider.GetAbsolutePath(FileDefaults.llmsTxtFileDirectory);
+        var baseDir = fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory);
 
         if (!fileProvider.DirectoryExists(baseDir))
         {
@@ -314,7 +312,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     /// </summary>
     protected virtual async Task GenerateForStoreAsync(Store store, LLMsTXTGeneratorSettings settings)
     {
-        var storeDir = fileProvider.Combine(fileProvider.GetAbsolutePath(FileDefaults.llmsTxtFileDirectory), $"store-{store.Id}");
+        var storeDir = fileProvider.Combine(fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory), $"store-{store.Id}");
 
         if (!fileProvider.DirectoryExists(storeDir))
         {
