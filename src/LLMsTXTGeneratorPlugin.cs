@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
 
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/LLMsTXTGeneratorConfiguration/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/LLMsTXTGeneratorSettings/Configure";
         }
 
         public override async Task InstallAsync()
@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
                 showDebugInfo = false
             });
             var scheduleTaskService = EngineContext.Current.Resolve<Nop.Services.ScheduleTasks.IScheduleTaskService>();
-            var plugintask = await scheduleTaskService.GetTaskByTypeAsync(PluginLog.SystemName2All);
+            var plugintask = await scheduleTaskService.GetTaskByTypeAsync(LLMsTXTGeneratorDefaults.TaskType);
 
             if (plugintask == null)
             {
@@ -56,7 +56,7 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
                 {
                   Name = "MelveVo.LLMsTXTGenerator generate all files",
                   Seconds = 24 * 60 * 60,
-                  Type = PluginLog.SystemName2All,
+                  Type = LLMsTXTGeneratorDefaults.TaskType,
                   Enabled = true,
                   StopOnError = false
                 });
@@ -74,7 +74,7 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
         {
             await InstallLocaleResources.UnInstallAsync(PluginLog.Folder);
             var scheduleTaskService = EngineContext.Current.Resolve<Nop.Services.ScheduleTasks.IScheduleTaskService>();
-            var plugintask = await scheduleTaskService.GetTaskByTypeAsync(PluginLog.SystemName2);
+            var plugintask = await scheduleTaskService.GetTaskByTypeAsync(LLMsTXTGeneratorDefaults.TaskType);
             if (plugintask != null)
                 await scheduleTaskService.DeleteTaskAsync(plugintask);
             await _settingService.DeleteSettingAsync<LLMsTXTGeneratorSettings>();

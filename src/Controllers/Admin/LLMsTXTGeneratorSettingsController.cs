@@ -276,7 +276,7 @@ public class LLMsTXTGeneratorSettingsController : BaseAdminController
         }
         else
         {
-            SuccessNotification("Plugins.MelveVo.LLMsTXTGenerator.Admin.Configure.ExtendTrial");
+            SuccessNotification(await _localizationService.GetResourceAsync("Plugins.MelveVo.LLMsTXTGenerator.Admin.Configure.ExtendTrial"));
         }
         return RedirectToAction("Configure", "LLMsTXTGeneratorSettings", new { area = AreaNames.ADMIN });
                 
