@@ -19,10 +19,6 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
                "llms.txt",
                new { controller = "LLMsTXT", action = "LLMsFile", lang = (string?)null, page = (int?)null }
                );
-            endpointRouteBuilder.MapControllerRoute("llms-lang.txt",
-               "llms_{lang}.txt",
-               new { controller = "LLMsTXT", action = "LLMsFile", page = (int?)null }
-               );
             endpointRouteBuilder.MapControllerRoute("llms-paginated.txt",
                "llms-{page:int}.txt",
                new { controller = "LLMsTXT", action = "LLMsFile", lang = (string?)null }
@@ -30,6 +26,10 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
             endpointRouteBuilder.MapControllerRoute("llms-lang-paginated.txt",
                "llms_{lang}-{page:int}.txt",
                new { controller = "LLMsTXT", action = "LLMsFile" }
+               );
+            endpointRouteBuilder.MapControllerRoute("llms-lang.txt",
+               "llms_{lang}.txt",
+               new { controller = "LLMsTXT", action = "LLMsFile", page = (int?)null }
                );
         }
 

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using MelveVo.Plugin.Misc.LLMsTXTGenerator.Models.Admin;
+using MelveVo.Plugin.Misc.LLMsTXTGenerator.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Infrastructure;
@@ -87,23 +88,12 @@ public class LLMsTXTController : BasePublicController
 
             var store = await _storeContext.GetCurrentStoreAsync();
 
-            string pageFile;
-            if (page.HasValue && page.Value > 1)
-            {
-                if (!string.IsNullOrEmpty(lang))
-                    pageFile = $"llms-full-{lang.ToLowerInvariant()}-{page.Value}.txt";
-                else
-                    pageFile = $"llms-index-{page.Value}.txt";
-            }
-            else if (!string.IsNullOrEmpty(lang))
-                pageFile = $"llms-full-{lang.ToLowerInvariant()}.txt";
-            else
-                pageFile = "llms-index.txt";
+            var pageFile = LLMsTXTGeneratorService.PageFileName(string.IsNullOrEmpty(lang) ? null : lang, page ?? 1);
 
-            var fileDir  = _fileProvider.Combine(_fileProvider.GetAbsolutePath("files"), $"{store.Id}", pageFile );
+            var fileDir  = _fileProvider.Combine(_fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory), $"store-{store.Id}", pageFile );
 
             // Security: ensure resolved path is inside the files directory (no traversal)
-            var baseDir      = System.IO.Path.GetFullPath(_fileProvider.GetAbsolutePath("files"));
+            var baseDir      = System.IO.Path.GetFullPath(_fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory));
             var resolvedPath = System.IO.Path.GetFullPath(fileDir);
             if (!resolvedPath.StartsWith(baseDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 return NotFound();

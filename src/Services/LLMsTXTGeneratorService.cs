@@ -180,7 +180,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
                 continue;
             }
 
-            var files = fileProvider.GetFiles(storeDir, "*.llms.txt", true);
+            var files = fileProvider.GetFiles(storeDir, "llms*.txt", true);
             var storeBaseUrl = store.Url?.TrimEnd('/') ?? webHelper.GetStoreLocation().TrimEnd('/');
 
             foreach (var filePath in files)
@@ -286,16 +286,18 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     }
 
     /// <summary>Returns the file name for a given culture token and page number.</summary>
-    protected static string PageFileName(string cultureToken, int pageNumber)
+    public static string PageFileName(string cultureToken, int pageNumber)
     {
         if (pageNumber <= 1)
         {
-            return cultureToken != null ? $"# {cultureToken}" : "# LLMS inventory";
+            return cultureToken != null
+                ? string.Format(LLMsTXTGeneratorDefaults.FileNamePattern, cultureToken)
+                : LLMsTXTGeneratorDefaults.DefaultFileName;
         }
 
         return cultureToken != null
-            ? $"# {cultureToken} (page {pageNumber})"
-            : $"# LLMS inventory (page {pageNumber})";
+            ? string.Format(LLMsTXTGeneratorDefaults.PaginatedLanguageFileNamePattern, cultureToken, pageNumber)
+            : string.Format(LLMsTXTGeneratorDefaults.PaginatedFileNamePattern, pageNumber);
     }
 
     protected virtual async Task CreateFileAsync(string storeDir, string fileName, string content)

@@ -8,8 +8,6 @@ namespace LLMsTXTGenerator.Tests;
 
 public class AdminTests : IDisposable
 {
-    public const string Configure = "/Admin/LLMsTXTGeneratorSettings/Configure";
-
     private readonly StoreHost _host = new();
     private readonly HttpClient _browser;
 
@@ -18,21 +16,6 @@ public class AdminTests : IDisposable
     public void Dispose() => _host.Dispose();
 
     private T Service<T>() where T : notnull => _host.Services.GetRequiredService<T>();
-
-    /// <summary>
-    /// Posts the configuration form as the page sends it: the plugin's defaults, then the given fields
-    /// </summary>
-    public static async Task<string> SaveAsync(HttpClient browser, params (string, string)[] fields)
-    {
-        var form = new Dictionary<string, string>
-        {
-            ["Enabled"] = "true", ["IncludeCategories"] = "true", ["IncludeProducts"] = "true", ["IncludeManufacturers"] = "true",
-            ["IncludeTopics"] = "true", ["IncludeProductShortDescription"] = "true", ["MaxItemsPerFile"] = "10000"
-        };
-        foreach (var (name, value) in fields)
-            form[name] = value;
-        return await (await browser.PostAsync(Configure, new FormUrlEncodedContent(form))).Content.ReadAsStringAsync();
-    }
 
     private async Task<string> PostAsync(string url) => await (await _browser.PostAsync(url, null)).Content.ReadAsStringAsync();
 
@@ -56,7 +39,7 @@ public class AdminTests : IDisposable
     public async Task SaveOverridesForOneStoreAndRefusesZeroItemsPerFile()
     {
         await _browser.GetAsync("/Admin/Setting/ChangeStoreScopeConfiguration?storeId=2");
-        var page = await SaveAsync(_browser, ("Enabled", "false"), ("Enabled_OverrideForStore", "true"), ("StoreDescription", "Outlet"));
+        var page = await StoreHost.SaveAsync(_browser, ("Enabled", "false"), ("Enabled_OverrideForStore", "true"), ("StoreDescription", "Outlet"));
         Assert.Contains("success: The settings have been saved.", page);
 
         var settings = Service<ISettingService>();
@@ -64,7 +47,7 @@ public class AdminTests : IDisposable
         Assert.True((await settings.LoadSettingAsync<LLMsTXTGeneratorSettings>(1)).Enabled);
         Assert.Equal("", (await settings.LoadSettingAsync<LLMsTXTGeneratorSettings>(2)).StoreDescription);
 
-        page = await SaveAsync(_browser, ("MaxItemsPerFile", "0"));
+        page = await StoreHost.SaveAsync(_browser, ("MaxItemsPerFile", "0"));
         Assert.Contains("must be between 1 and 100000", page);
         Assert.Equal(10000, (await settings.LoadSettingAsync<LLMsTXTGeneratorSettings>(2)).MaxItemsPerFile);
     }

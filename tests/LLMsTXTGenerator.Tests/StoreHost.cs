@@ -28,6 +28,21 @@ public sealed class StoreHost : WebApplicationFactory<Program>
     /// </summary>
     public HttpClient Browser(string host = "127.0.0.1") => CreateClient(new() { BaseAddress = new Uri($"http://{host}/") });
 
+    /// <summary>
+    /// Posts the configuration form as the page sends it: the plugin's defaults, then the given fields
+    /// </summary>
+    public static async Task<string> SaveAsync(HttpClient browser, params (string, string)[] fields)
+    {
+        var form = new Dictionary<string, string>
+        {
+            ["Enabled"] = "true", ["IncludeCategories"] = "true", ["IncludeProducts"] = "true", ["IncludeManufacturers"] = "true",
+            ["IncludeTopics"] = "true", ["IncludeProductShortDescription"] = "true", ["MaxItemsPerFile"] = "10000"
+        };
+        foreach (var (name, value) in fields)
+            form[name] = value;
+        return await (await browser.PostAsync("/Admin/LLMsTXTGeneratorSettings/Configure", new FormUrlEncodedContent(form))).Content.ReadAsStringAsync();
+    }
+
     private static string StartLicenseServer()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
