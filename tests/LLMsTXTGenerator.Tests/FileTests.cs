@@ -91,6 +91,8 @@ public class FileTests : IDisposable
             }
         }
         Assert.Contains("<NAME>Keyboard</NAME> : <URL>http://127.0.0.1:5080/de/keyboard</URL>", await _browser.GetStringAsync("/llms_de-de-2.txt"));
+        foreach (var off in new[] { "## CMS PAGES\n", "## BLOG POSTS", "## NEWS", "## PRODUCT TAGS" })
+            Assert.DoesNotContain(off, await _browser.GetStringAsync("/llms.txt"));
 
         await StoreHost.SaveAsync(_browser);
         await RegenerateAsync();
