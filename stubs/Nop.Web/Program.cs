@@ -61,7 +61,10 @@ AddStandIn<LLMsTXTExportService>(typeof(ILLMsTXTExportService));
 
 // the plug-in, as the store loads it
 var descriptor = JsonSerializer.Deserialize<PluginDescriptor>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "plugin.json")));
+var recorded = data.Table<PluginDescriptor>().FirstOrDefault(d => d.SystemName == descriptor.SystemName);
+data.Table<PluginDescriptor>().Remove(recorded);
 data.Table<PluginDescriptor>().Add(descriptor);
+descriptor.Installed = recorded?.Installed == true;
 foreach (var plugin in data.Table<PluginDescriptor>().Where(d => !string.IsNullOrEmpty(d.FileName)))
     plugin.ReferencedAssembly = Assembly.Load(Path.GetFileNameWithoutExtension(plugin.FileName));
 var pluginTypes = descriptor.ReferencedAssembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToList();
@@ -130,10 +133,12 @@ MapAdmin("/Admin/Common/Warnings", async (HttpContext http) =>
         $"<p>{w.Level}: {(w.DontEncode ? w.Text : HtmlEncoder.Default.Encode(w.Text))}</p>")), "text/html");
 });
 
-if (!descriptor.Installed)
+using (var scope = app.Services.CreateScope())
 {
-    using var scope = app.Services.CreateScope();
-    await SetInstalledAsync(scope.ServiceProvider, descriptor.SystemName, true);
+    if (!descriptor.Installed)
+        await SetInstalledAsync(scope.ServiceProvider, descriptor.SystemName, true);
+    else if (recorded.Version != descriptor.Version)
+        await ((IPlugin)ActivatorUtilities.CreateInstance(scope.ServiceProvider, descriptor.PluginType)).UpdateAsync(recorded.Version, descriptor.Version);
 }
 
 app.Run();

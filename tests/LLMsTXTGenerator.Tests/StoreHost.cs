@@ -17,8 +17,11 @@ public sealed class StoreHost : WebApplicationFactory<Program>
 
     public string WebRoot { get; } = Directory.CreateTempSubdirectory().FullName;
 
+    public string DataFile { get; init; } = "sample-data.json";
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
+        builder.UseSetting("DataFile", DataFile);
         builder.UseSetting("LicenseServer:Url", LicenseServerUrl);
         builder.UseSetting(WebHostDefaults.WebRootKey, WebRoot);
     }
