@@ -91,12 +91,15 @@ foreach (var routeProvider in Instances<IRouteProvider>().OrderByDescending(p =>
     routeProvider.RegisterRoutes(app);
 app.MapControllerRoute("areaRoute", "{area:exists}/{controller}/{action=Index}/{id?}");
 
+IPlugin CreatePlugin(IServiceProvider serviceProvider, PluginDescriptor plugin) =>
+    (IPlugin)ActivatorUtilities.CreateInstance(serviceProvider, plugin.PluginType);
+
 async Task<IResult> SetInstalledAsync(IServiceProvider serviceProvider, string systemName, bool install)
 {
     var plugin = data.Table<PluginDescriptor>().FirstOrDefault(d => d.SystemName == systemName);
     if (plugin?.PluginType == null || plugin.Installed == install)
         return Results.BadRequest($"{systemName} is not a plug-in that can be {(install ? "installed" : "uninstalled")} now");
-    var instance = (IPlugin)ActivatorUtilities.CreateInstance(serviceProvider, plugin.PluginType);
+    var instance = CreatePlugin(serviceProvider, plugin);
     await (install ? instance.InstallAsync() : instance.UninstallAsync());
     plugin.Installed = install;
     return Results.Text($"{systemName} {(install ? "installed" : "uninstalled")}");
@@ -108,7 +111,7 @@ MapAdmin("/Admin/Plugin/Install", (string systemName, HttpContext http) => SetIn
 MapAdmin("/Admin/Plugin/Uninstall", (string systemName, HttpContext http) => SetInstalledAsync(http.RequestServices, systemName, false));
 MapAdmin("/Admin/Plugin/List", (HttpContext http) => Results.Content(string.Concat(data.Table<PluginDescriptor>().Select(d =>
     $"<p>{HtmlEncoder.Default.Encode(d.SystemName)}: {(d.Installed ? "installed" : "not installed")}" + (d.Installed && d.PluginType != null
-        ? $" <a href=\"{((IPlugin)ActivatorUtilities.CreateInstance(http.RequestServices, d.PluginType)).GetConfigurationPageUrl()}\">Configure</a>" : "") + "</p>")),
+        ? $" <a href=\"{CreatePlugin(http.RequestServices, d).GetConfigurationPageUrl()}\">Configure</a>" : "") + "</p>")),
     "text/html"));
 MapAdmin("/Admin/Setting/ChangeStoreScopeConfiguration", (int storeId, string returnUrl) =>
 {
@@ -138,7 +141,7 @@ using (var scope = app.Services.CreateScope())
     if (!descriptor.Installed)
         await SetInstalledAsync(scope.ServiceProvider, descriptor.SystemName, true);
     else if (recorded.Version != descriptor.Version)
-        await ((IPlugin)ActivatorUtilities.CreateInstance(scope.ServiceProvider, descriptor.PluginType)).UpdateAsync(recorded.Version, descriptor.Version);
+        await CreatePlugin(scope.ServiceProvider, descriptor).UpdateAsync(recorded.Version, descriptor.Version);
 }
 
 app.Run();

@@ -17,11 +17,15 @@ public sealed class StoreHost : WebApplicationFactory<Program>
 
     public string WebRoot { get; } = Directory.CreateTempSubdirectory().FullName;
 
-    public string DataFile { get; init; } = "sample-data.json";
+    /// <summary>
+    /// The data file in place of the host's setting, when given
+    /// </summary>
+    public string DataFile { get; init; }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
-        builder.UseSetting("DataFile", DataFile);
+        if (DataFile != null)
+            builder.UseSetting("DataFile", DataFile);
         builder.UseSetting("LicenseServer:Url", LicenseServerUrl);
         builder.UseSetting(WebHostDefaults.WebRootKey, WebRoot);
     }
