@@ -275,7 +275,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
             return html;
         }
 
-        html = System.Text.RegularExpressions.Regex.Replace(html, @"<(script|style)[^>]*>.*?</\1>", " ");
+        html = System.Text.RegularExpressions.Regex.Replace(html, @"<(script|style)[^>]*>.*?</\1>", " ", System.Text.RegularExpressions.RegexOptions.Singleline);
 
         html = System.Net.WebUtility.HtmlDecode(html);
 
