@@ -19,12 +19,10 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
         /// <param name="configuration">Configuration of the application</param>
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
         {
-            // 1. SERVICES
             services.AddScoped<ILLMsTXTGeneratorService,LLMsTXTGeneratorService>();
             services.AddScoped<CMSManagerAdapter>();
             services.AddScoped<NopNewsReader>();
             services.AddScoped<TestDataPlugin>();
-            // 2. LOGGER (essential)
             services.AddScoped<ZENDATRALogger>(_ => new ZENDATRALogger(true) );
         }
 
