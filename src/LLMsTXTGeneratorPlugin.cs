@@ -35,7 +35,7 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
                 CustomSection = "",
                 IncludeProductShortDescription = true,
                 IncludeProductPrice = false,
-                MaxItemsPerFile = 10000,
+                MaxItemsPerFile = LLMsTXTGeneratorDefaults.DefaultMaxItemsPerFile,
                 IncludeBlogPosts = false,
                 IncludeCategories = true,
                 IncludeManufacturers = true,

@@ -303,7 +303,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     protected virtual async Task CreateFileAsync(string storeDir, string fileName, string content)
     {
         var finalPath = fileProvider.Combine(storeDir, fileName);
-        var tempPath = finalPath + ".tmp";
+        var tempPath = finalPath + LLMsTXTGeneratorDefaults.TempFileExtension;
         await fileProvider.WriteAllTextAsync(tempPath, content, LLMsTXTGeneratorService.llmsTxtEncoding);
         File.Move(tempPath, finalPath, overwrite: true);
     }
@@ -343,7 +343,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
                 ?? await currencyService.GetCurrencyByIdAsync(currencySettings.PrimaryStoreCurrencyId),
             pricesIncludeTax = taxSettings.TaxDisplayType == TaxDisplayType.IncludingTax,
             customer = await customerService.GetOrCreateBackgroundTaskUserAsync(),
-            maxItemsPerFile = settings.MaxItemsPerFile > 0 ? settings.MaxItemsPerFile : 10000
+            maxItemsPerFile = settings.MaxItemsPerFile > 0 ? settings.MaxItemsPerFile : LLMsTXTGeneratorDefaults.DefaultMaxItemsPerFile
         };
 
         var expectedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -371,7 +371,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
             }
         }
 
-        foreach (var filePath in fileProvider.GetFiles(storeDir, "*.tmp", true))
+        foreach (var filePath in fileProvider.GetFiles(storeDir, "*" + LLMsTXTGeneratorDefaults.TempFileExtension, true))
         {
             fileProvider.DeleteFile(filePath);
         }
@@ -818,7 +818,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
         StoreContext ctx)
     {
         var posts = await blogService.GetAllBlogPostsAsync(
-            storeId: ctx.store.Id, languageId: ctx.language.Id, pageSize: 50);
+            storeId: ctx.store.Id, languageId: ctx.language.Id, pageSize: LLMsTXTGeneratorDefaults.MaxBlogNewsItems);
 
         await LogMessageAsync($"LLMs.txt: Blog posts — count={posts.Count}");
 
@@ -847,7 +847,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
         System.Text.StringBuilder sb,
         StoreContext ctx)
     {
-        var newsItems = await newsReader.GetPublishedNewsAsync(ctx.language.Id, ctx.store.Id, 50);
+        var newsItems = await newsReader.GetPublishedNewsAsync(ctx.language.Id, ctx.store.Id, LLMsTXTGeneratorDefaults.MaxBlogNewsItems);
 
         await LogMessageAsync($"LLMs.txt: News items — count={newsItems.Count}");
 
