@@ -130,15 +130,11 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
 
                 if (!storeSettings.Enabled)
                 {
-                    var sb = new System.Text.StringBuilder();
-                    sb.Append($"LLMs.txt: Store '{store.Name}' (Id={store.Id}) is not enabled — skipping");
-                    await LogMessageAsync(sb.ToString());
+                    await LogMessageAsync($"LLMs.txt: Store '{store.Name}' (Id={store.Id}) is not enabled — skipping");
                 }
                 else
                 {
-                    var sb = new System.Text.StringBuilder();
-                    sb.Append($"LLMs.txt: Processing store '{store.Name}' (Id={store.Id})");
-                    await LogMessageAsync(sb.ToString());
+                    await LogMessageAsync($"LLMs.txt: Processing store '{store.Name}' (Id={store.Id})");
 
                     await GenerateForStoreAsync(store, storeSettings);
                 }
@@ -227,7 +223,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
         }
     }
 
-    protected virtual async Task<string> GetSeNameAsync(string entityName, int entityId, LLMsTXTGeneratorService.StoreContext ctx, bool ensureTwoPublishedLanguages = true)
+    protected virtual async Task<string> GetSeNameAsync(string entityName, int entityId, StoreContext ctx, bool ensureTwoPublishedLanguages = true)
     {
         var slug = await urlRecordService.GetSeNameAsync(entityId, entityName, ctx.language.Id, true, ensureTwoPublishedLanguages);
 
@@ -304,7 +300,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     {
         var finalPath = fileProvider.Combine(storeDir, fileName);
         var tempPath = finalPath + LLMsTXTGeneratorDefaults.TempFileExtension;
-        await fileProvider.WriteAllTextAsync(tempPath, content, LLMsTXTGeneratorService.llmsTxtEncoding);
+        await fileProvider.WriteAllTextAsync(tempPath, content, llmsTxtEncoding);
         File.Move(tempPath, finalPath, overwrite: true);
     }
 
