@@ -25,8 +25,8 @@ namespace MelveVo.Plugin.Misc.LLMsTXTGenerator
                 return;
             try
             {
-                var _generatorService = EngineContext.Current.Resolve<ILLMsTXTGeneratorService>();
-                await _generatorService.CreateFilesAsync();
+                var generatorService = EngineContext.Current.Resolve<ILLMsTXTGeneratorService>();
+                await generatorService.CreateFilesAsync();
             }
             catch (System.Exception ex)
             {

@@ -90,11 +90,11 @@ public class LLMsTXTController : BasePublicController
 
             var pageFile = LLMsTXTGeneratorService.PageFileName(string.IsNullOrEmpty(lang) ? null : lang, page ?? 1);
 
-            var fileDir  = _fileProvider.Combine(_fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory), $"store-{store.Id}", pageFile );
+            var filePath = _fileProvider.Combine(_fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory), $"store-{store.Id}", pageFile );
 
             // Security: ensure resolved path is inside the files directory (no traversal)
             var baseDir      = System.IO.Path.GetFullPath(_fileProvider.GetAbsolutePath(LLMsTXTGeneratorDefaults.LLMsFileDirectory));
-            var resolvedPath = System.IO.Path.GetFullPath(fileDir);
+            var resolvedPath = System.IO.Path.GetFullPath(filePath);
             if (!resolvedPath.StartsWith(baseDir + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 return NotFound();
 

@@ -408,10 +408,10 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
         {
             if (pages.TotalPages == 1)
             {
-                return pages.partA;
+                return pages.firstPage;
             }
 
-            var sb = new System.Text.StringBuilder(pages.partA);
+            var sb = new System.Text.StringBuilder(pages.firstPage);
             sb.AppendLine("## MORE PAGES");
             sb.AppendLine();
 
@@ -441,8 +441,8 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
         var sb = new System.Text.StringBuilder();
         var pages = new PageSet();
 
-        var sbName = await localizationService.GetLocalizedAsync(ctx.store, s => s.Name, ctx.language.Id);
-        pages.title = EscapeHtml(sbName);
+        var storeName = await localizationService.GetLocalizedAsync(ctx.store, s => s.Name, ctx.language.Id);
+        pages.title = EscapeHtml(storeName);
 
         sb.AppendLine($"<TITLE>{pages.title}</TITLE>");
 
@@ -501,7 +501,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
 
         AppendCustomSection(sb, ctx);
 
-        pages.partA = sb.ToString();
+        pages.firstPage = sb.ToString();
 
         return pages;
     }
@@ -907,7 +907,7 @@ public class LLMsTXTGeneratorService : ILLMsTXTGeneratorService
     {
         public string title { get; set; }
 
-        public string partA { get; set; }   //Part A of the file (header + categories + products + manufacturers + topics + CMS pages + blog + news + tags + custom)
+        public string firstPage { get; set; }   //Text of page 1 (header + categories + products + manufacturers + topics + CMS pages + blog + news + tags + custom)
 
         public IList<string> content { get; } = new List<string>();
 
