@@ -67,7 +67,6 @@ public class LLMsTXTGeneratorSettingsController : BaseAdminController
     {
         if (_showDebug)
             await _logger.LogMessageAsync(message);
-        return;
     }
 
     private async Task ShowLicensingError()
